@@ -1,0 +1,7 @@
+namespace SylaTra
+{
+    internal class ConnectionDataPooperNotUsed
+    {
+        internal string? name, email, pass;
+    }
+}
