@@ -19,11 +19,29 @@ using Org.BouncyCastle.Security;
 
 namespace SylaTra
 {
-    internal class AESWrapper
+    internal class Codec
     {
         KeyParameter key_;
         IBufferedCipher encryptCipher_;
         IBufferedCipher decryptCipher_;
+
+        internal Codec(string key)
+        {
+            Init(key);
+        }
+
+        internal string Encrypt(string text)
+        {
+            return Utility.GetString(Encrypt(Encoding.UTF8.GetBytes(text)));
+        }
+
+        internal string Decrypt(string hex)
+        {
+            byte[] plainbytes = Decrypt(Utility.HexStringToBytes(hex));
+            if (plainbytes == null)
+                return null;
+            return Encoding.UTF8.GetString(plainbytes).TrimEnd('\0');
+        }
 
         internal void Init(string key)
         {

@@ -50,6 +50,7 @@ namespace SylaTra
         {
             SettingsTable st = new();
             st.Delete(email);
+            Reggy.Delete("password." + email);
         }
     }
 }
