@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SylaTra
+{
+    public partial class App : Application
+    {
+    }
+}
