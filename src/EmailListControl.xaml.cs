@@ -295,6 +295,8 @@ public partial class EmailListControl : UserControl
                 break;
             }
         }
+        if (ec.Parent == null)
+            _emailStack.Children.Add(ec);
 
         ec._emailTop.SetFrom(Reggy.GetStringValue("compose.default"));
 
