@@ -108,7 +108,6 @@ namespace SylaTra
             _pkee.html = Util.Text2Html(textTextbox.Text);
             _pkee.date = DateTime.Now;
             _pkee.sent = _pkee.read = true;
-            _emailTop.SendButton.IsEnabled = false;
             try
             {
                 Kitty kitty = new SettingsTable().Kitties().Find(k => k.email == from) ?? throw new InvalidOperationException("\"" + from + "\" is not a stored account");

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using System.IO;
 
 namespace SylaTra
 {
@@ -14,9 +13,7 @@ namespace SylaTra
         {
             if (_connection == null)
             {
-                string folder = Util.MyFolder();
-                Directory.CreateDirectory(folder);
-                _connection = new SQLiteConnection("Data Source=" + folder + "SylaTra.db");
+                _connection = new SQLiteConnection("Data Source=" + Util.MyFolder() + "SylaTra.db");
                 _connection.Open();
             }
             return _connection;
