@@ -442,6 +442,8 @@ public partial class EmailListControl : UserControl
         var txt = (sender as Button).Content.ToString();
         if (txt.Contains("24"))
         {
+            filtercontrol._dpFrom.SelectedDate = DateTime.Today.AddDays(-1);
+            filtercontrol._dbTo.SelectedDate = DateTime.Today;
         }
     }
     private void AddHelp()
