@@ -54,7 +54,9 @@ namespace SylaTra
             browser.Visibility = _open ? Visibility.Visible : Visibility.Collapsed;
             if (_open)
             {
-                browser.NavigateToString(Util.QuickCleanHtml(_pkee.html));
+                // WebBrowser refuses an empty string: an empty body opens as an empty page
+                string html = Util.QuickCleanHtml(_pkee.html);
+                browser.NavigateToString(html.Length > 0 ? html : " ");
                 ResizeBrowser();
                 _parentList._scrollTo(this);
             }
