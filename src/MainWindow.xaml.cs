@@ -1,12 +1,17 @@
 using System;
 using System.ComponentModel;
+using System.Threading.Tasks;
+using System.Timers;
 using System.Windows;
 
 namespace SylaTra
 {
-    public partial class MainWindow : Window
+    public partial class MainWindow : Window, MainGui
     {
         internal static MainWindow Instance { get; private set; }
+
+        Timer _mailtimer = new Timer(5 * 60 * 1000);
+        bool _checking;
 
         public MainWindow()
         {
@@ -34,6 +39,31 @@ namespace SylaTra
             {
                 (x as UserAccount)?.SetFontSize(fontsize, false);
             }
+        }
+
+        // downloads each stored account's new mail, one account after another, one check at a time
+        internal async Task CheckMail()
+        {
+            if (_checking)
+                return;
+
+            _checking = true;
+            foreach (Kitty kitty in new SettingsTable().Kitties())
+            {
+                await MaleService.Download(kitty, this);
+            }
+            _checking = false;
+        }
+
+        void MainGui.YouGotMail(PkeeMail pkee)
+        {
+            emailList.LoadNewlyDownloadedEmails(pkee.received_by, pkee.rowid - 1);
+        }
+
+        void MainGui.Reauth(string address)
+        {
+            TellUser("Sign-in refused", "The mail server refused the password of " + address);
+            emailList.ShowSettings();
         }
 
         internal string mailbox()
@@ -79,6 +109,13 @@ namespace SylaTra
             fontsize += sender == largerButton ? 1 : -1;
             Reggy.SetValue("fontsize", Math.Clamp(fontsize, 8, 22));
             InitFonts();
+        }
+
+        private async void WindowLoaded(object sender, RoutedEventArgs e)
+        {
+            _mailtimer.Elapsed += async (o, args) => await Dispatcher.Invoke(CheckMail);
+            _mailtimer.Start();
+            await CheckMail();
         }
 
         private void WindowSizeChanged(object sender, SizeChangedEventArgs e)

@@ -27,7 +27,7 @@ namespace SylaTra
             emailAddressStack.Children.Add(ua);
         }
 
-        public void ActionButtonClicked(UserAccount au, Button button)
+        public async void ActionButtonClicked(UserAccount au, Button button)
         {
             string address = au.addressTextbox.Text.Trim();
             if (button.Content.ToString() == "Authorize")
@@ -53,6 +53,7 @@ namespace SylaTra
                 au.passwordGrid.Visibility = Visibility.Collapsed;
                 au.DefaultSendEmail.Visibility = Visibility.Visible;
                 AddAccount(new Kitty());
+                await MainWindow.Instance.CheckMail();
             }
             else
             {
