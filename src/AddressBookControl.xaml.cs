@@ -118,7 +118,7 @@ namespace SylaTra
                 foreach (var obj in e.OldItems)
                 {
                     var c = (Contact)obj;
-                    tbl.Delete(c.email);
+                    tbl.Delete(c.id);
                 }
             }
         }
@@ -169,7 +169,7 @@ namespace SylaTra
         }
         internal object GetId(string email)
         {
-            string sql = "Select rowid From AddressBook Where LOWER(email) = '" + email.ToLower().Replace("'", "''") + "'";
+            string sql = "Select rowid From AddressBook Where LOWER(email) = '" + email.ToLower().Replace("'", "''") + "' order by rowid desc";
             return SelectOne(sql);
         }
 
@@ -195,12 +195,12 @@ namespace SylaTra
             return Select(sql, new object[0]);
         }
 
-        internal void Delete(string email)
+        internal void Delete(int id)
         {
-            if (email == null || email.Length < 1)
+            if (id < 0)
                 return;
-            string sql = "Delete From AddressBook Where email = @p0";
-            Execute(sql, new object[] { email });
+            string sql = "Delete From AddressBook Where rowid = @p0";
+            Execute(sql, new object[] { id });
         }
     }
 

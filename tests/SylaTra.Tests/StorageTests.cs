@@ -23,8 +23,14 @@ namespace SylaTra.Tests
             Assert.True(tbl.Update(amy, "Amy Pond", "amy@example.com", ""));
             Assert.Equal("amy@example.com", tbl.GetEmail("amy pond"));
 
-            tbl.Delete("zed@example.com");
-            tbl.Delete("");
+            tbl.Delete((int)(long)all[1]["rowid"]);
+            Assert.Equal(new[] { "Amy Pond" }, tbl.GetAll().Select(row => (string)row["name"]));
+
+            // a second contact with the same address gets its own row, and is deleted alone
+            Assert.True(tbl.Insert("Amy at work", "amy@example.com", "", DateTime.UtcNow));
+            int work = Util.GetInt(tbl.GetId("amy@example.com"));
+            Assert.NotEqual(amy, work);
+            tbl.Delete(work);
             Assert.Equal(new[] { "Amy Pond" }, tbl.GetAll().Select(row => (string)row["name"]));
         }
     }
