@@ -287,11 +287,11 @@ namespace SylaTra
 
             if (thing.GetType() == typeof(short)) return (short)thing;
 
-            if (thing.GetType() == typeof(float)) return (int)(float)thing;
+            if (thing.GetType() == typeof(float)) return (float)thing;
 
             if (thing.GetType() == typeof(byte)) return (int)(byte)thing;
 
-            if (thing.GetType() == typeof(long)) return (int)(long)thing;
+            if (thing.GetType() == typeof(long)) return (long)thing;
 
             return GetDoubleFromString(thing);
         }
@@ -306,11 +306,11 @@ namespace SylaTra
 
             if (thing.GetType() == typeof(short)) return (short)thing;
 
-            if (thing.GetType() == typeof(float)) return (int)(float)thing;
+            if (thing.GetType() == typeof(float)) return (float)thing;
 
             if (thing.GetType() == typeof(byte)) return (int)(byte)thing;
 
-            if (thing.GetType() == typeof(long)) return (int)(long)thing;
+            if (thing.GetType() == typeof(long)) return (long)thing;
 
             return (float)GetDoubleFromString(thing);
         }

@@ -265,7 +265,7 @@ namespace SylaTra
             if (thing.GetType() == typeof(byte))
                 return (byte)thing;
             if (thing.GetType() == typeof(long))
-                return (int)(long)thing;
+                return (long)thing;
             if (thing.GetType() == typeof(int))
                 return (int)thing;
             if (thing.GetType() == typeof(short))
@@ -288,7 +288,7 @@ namespace SylaTra
             if (thing.GetType() == typeof(byte))
                 return (byte)thing;
             if (thing.GetType() == typeof(long))
-                return (int)(long)thing;
+                return (long)thing;
             if (thing.GetType() == typeof(int))
                 return (int)thing;
             if (thing.GetType() == typeof(short))
@@ -653,13 +653,12 @@ namespace SylaTra
             MemoryStream gzipStream = new MemoryStream(data);
             GZipStream myGZipStream = new GZipStream(gzipStream, CompressionMode.Decompress);
 
-            byte[] decompressedBytes = new byte[data.Length * 20 + 4096];
+            MemoryStream decompressed = new MemoryStream();
 
-            int i = myGZipStream.Read(decompressedBytes, 0, decompressedBytes.Length);
+            myGZipStream.CopyTo(decompressed);
 
             StringBuilder sb = new StringBuilder();
-            for (int k = 0; k < i; k++)
-                sb.Append((char)decompressedBytes[k]);
+            sb.Append(Encoding.UTF8.GetString(decompressed.ToArray()));
 
             myGZipStream.Close();
             gzipStream.Close();
@@ -676,9 +675,11 @@ namespace SylaTra
                 MemoryStream gzipStream = new MemoryStream(data);
                 GZipStream myGZipStream = new GZipStream(gzipStream, CompressionMode.Decompress);
 
-                byte[] decompressedBytes = new byte[data.Length * 20 + 4096];
+                MemoryStream decompressed = new MemoryStream();
+                myGZipStream.CopyTo(decompressed);
+                byte[] decompressedBytes = decompressed.ToArray();
 
-                len = myGZipStream.Read(decompressedBytes, 0, decompressedBytes.Length);
+                len = decompressedBytes.Length;
 
                 myGZipStream.Close();
                 gzipStream.Close();
@@ -1094,7 +1095,7 @@ namespace SylaTra
             while (true)
             {
                 int begin = content.IndexOf(start);
-                int stop = content.IndexOf(end);
+                int stop = content.IndexOf(end, Math.Max(begin, 0));
                 if (begin < 0 || stop < 0 || begin > stop) break;
                 
 

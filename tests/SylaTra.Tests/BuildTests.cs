@@ -67,6 +67,16 @@ namespace SylaTra.Tests
         {
             string html = Util.QuickCleanHtml("<p><!-- note -->Hi <a href=\"x\">x</a></p>");
             Assert.Equal("<p>Hi <a href=\"x\" target=\"_blank\">x</a></p>", html);
+            Assert.Equal("<p>Hi</p>", Util.QuickCleanHtml("<p>Hi<custom tag=\"1\"></p>"));
+        }
+
+        [Fact]
+        public void NumbersBeyondIntKeepTheirValue()
+        {
+            Assert.Equal(1700000000000.0, Utility.GetDouble(1700000000000L));
+            Assert.Equal(1.7e12f, Utility.GetFloat(1700000000000L));
+            Assert.Equal(2.5, Utility.GetDouble(2.5f));
+            Assert.Equal(2.5f, Utility.GetFloat(2.5f));
         }
 
         [Fact]
