@@ -645,13 +645,14 @@ public partial class EmailListControl : UserControl
             for (int i = _emailStack.Children.Count - 1; i >= 0; i--)
             {
                 UIElement child = _emailStack.Children[i];
-                if (child.GetType() == typeof(EmailView))
+                if (child.GetType() == typeof(EmailView) && (child as EmailView)._pkee.rowid >= 0)
                 {
                     _emailStack.Children.Remove(child);
                 }
             }
 
             var accounts = new SettingsTable().Kitties();
+            LoadSentEmails(accounts, MainWindow.Instance.mailbox() == "Inbox");
             LoadEmailsFromDbAtStartup(accounts);
         }
     }
