@@ -55,11 +55,11 @@ public partial class EmailListControl : UserControl
 
         ScrollViewer scrollviewer = (ScrollViewer)this.Content;
 
-        List<Kitty> bajs = new SettingsTable().Kitties();
-        if (bajs.Count > 0)
+        List<Kitty> accounts = new SettingsTable().Kitties();
+        if (accounts.Count > 0)
         {
-            LoadSentEmails(bajs, true);
-            LoadEmailsFromDbAtStartup(bajs);
+            LoadSentEmails(accounts, true);
+            LoadEmailsFromDbAtStartup(accounts);
         }
     }
 
@@ -68,7 +68,7 @@ public partial class EmailListControl : UserControl
         if (accounts == null || accounts.Count == 0)
             return;
 
-        List<PkeeMail> rows = new EmailsTable().GetAllEmails(accounts, dt ?? filtercontrol._dpFrom.SelectedDate, filtercontrol._dbTo.SelectedDate);
+        List<PkeeMail> rows = new EmailsTable().GetAllEmails(accounts, dt ?? filtercontrol._dpFrom.SelectedDate, filtercontrol._dpTo.SelectedDate);
 
         int i = 0;
         int position = 0;
@@ -112,7 +112,7 @@ public partial class EmailListControl : UserControl
 
         foreach (var acc in accounts)
         {
-            List<PkeeMail> rows = new EmailsTable().GetSentEmails(acc.email, filtercontrol._dpFrom.SelectedDate, filtercontrol._dbTo.DisplayDate);
+            List<PkeeMail> rows = new EmailsTable().GetSentEmails(acc.email, filtercontrol._dpFrom.SelectedDate, filtercontrol._dpTo.DisplayDate);
             foreach (var row in rows)
             {
                 row.sent = true;
@@ -362,7 +362,7 @@ public partial class EmailListControl : UserControl
         return target_position == cnt;
     }
 
-    private void _scrollTo_isthisused(double offset)
+    private void _scrollTo(double offset)
     {
         _emailScrollViewer.ScrollToVerticalOffset(offset);
     }
@@ -443,14 +443,14 @@ public partial class EmailListControl : UserControl
         if (txt.Contains("24"))
         {
             filtercontrol._dpFrom.SelectedDate = DateTime.Today.AddDays(-1);
-            filtercontrol._dbTo.SelectedDate = DateTime.Today;
+            filtercontrol._dpTo.SelectedDate = DateTime.Today;
         }
     }
     private void AddHelp()
     {
     }
 
-    private void Updatewtfisthis(List<PkeeMail> rows)
+    private void Update(List<PkeeMail> rows)
     {
 
         foreach (var dr in rows)
@@ -706,13 +706,13 @@ public partial class EmailListControl : UserControl
         });
     }
 
-    internal void FontSice(double fontsize)
+    internal void SetFontSize(double fontsize)
     {
         foreach (var x in _emailStack.Children)
         {
             if (x.GetType() == typeof(EmailView))
             {
-                (x as EmailView).FontSice(fontsize);
+                (x as EmailView).SetFontSize(fontsize);
             }
             else if (x.GetType() == typeof(AddressBookControl))
             {

@@ -67,7 +67,7 @@ namespace SylaTra
             browser.Height = Math.Max(200, _parentList.ActualHeight - _emailTop.ActualHeight - 20);
         }
 
-        internal void FontSice(double fontsize)
+        internal void SetFontSize(double fontsize)
         {
             FontSize = fontsize;
         }

@@ -14,19 +14,19 @@ namespace SylaTra
         {
             InitializeComponent();
             _dpFrom.SelectedDate = _from;
-            _dbTo.SelectedDate = _to;
+            _dpTo.SelectedDate = _to;
             _dpFrom.SelectedDateChanged += DateChanged;
-            _dbTo.SelectedDateChanged += DateChanged;
+            _dpTo.SelectedDateChanged += DateChanged;
         }
 
         private void DateChanged(object sender, SelectionChangedEventArgs e)
         {
             // DateRangeChanged casts all four dates: a cleared picker changes nothing
-            if (_dpFrom.SelectedDate == null || _dbTo.SelectedDate == null)
+            if (_dpFrom.SelectedDate == null || _dpTo.SelectedDate == null)
                 return;
 
             DateTime from = _dpFrom.SelectedDate.Value;
-            DateTime to = _dbTo.SelectedDate.Value;
+            DateTime to = _dpTo.SelectedDate.Value;
             emaillist.DateRangeChanged(_from, from, _to.AddDays(1).AddSeconds(-1), to.AddDays(1).AddSeconds(-1));
             _from = from;
             _to = to;

@@ -34,7 +34,7 @@ namespace SylaTra
             if (fontsize < 8 || fontsize > 22)
                 return;
 
-            emailList.FontSice(fontsize);
+            emailList.SetFontSize(fontsize);
             foreach (var x in emailList.settingscontrol.emailAddressStack.Children)
             {
                 (x as UserAccount)?.SetFontSize(fontsize, false);
