@@ -12,7 +12,7 @@ namespace SylaTra
 {
     public partial class AddressBookControl : UserControl
     {
-        #region PROPRETIES
+        #region PROPERTIES
 
         public static string _copyright = "Copyright (c) 2013 CyteVan.net all rights reserved";
 

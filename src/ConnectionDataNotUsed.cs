@@ -1,6 +1,6 @@
 namespace SylaTra
 {
-    internal class ConnectionDataPooperNotUsed
+    internal class ConnectionDataNotUsed
     {
         internal string? name, email, pass;
     }

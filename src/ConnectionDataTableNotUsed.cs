@@ -29,11 +29,11 @@ namespace SylaTra
             return false;
         }
 
-        internal void InsertOrUpdate( string nam, string email, string pass)
+        internal void InsertOrUpdate( string name, string email, string pass)
         {
             string sql;
             object? o = SelectOne("Select rowid From ConnectionData Where email = '" + (email ?? "").Replace("'", "''") + "'");
-            object[] parms = new object[] { nam, email, pass, o };
+            object[] parms = new object[] { name, email, pass, o };
 
             if (o == null) { sql = "Insert Into ConnectionData (name, email, pass) Values (@p0, @p1, @p2)"; }
             else { sql = "Update ConnectionData Set name = @p0, pass = @p2 Where rowid = @p3"; }

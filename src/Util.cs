@@ -1042,7 +1042,7 @@ namespace SylaTra
             }
             return html;
         }
-        static string FuckOffnotused(string html) 
+        static string RemoveGrammarly(string html) 
         {
             html = Remove(html, "<grammarly-desktop-integration", "</grammarly-desktop-integration>");
             return html;
@@ -1120,7 +1120,7 @@ namespace SylaTra
             return content;
         }
 
-        string RemoveTagnt(string content, string start, string end)
+        string RemoveTag(string content, string start, string end)
         {
             while (true)
             {
@@ -1168,15 +1168,15 @@ namespace SylaTra
             return one + insert + two;
         }
 
-        internal static string Strip(string addressy)
+        internal static string Strip(string address)
         {
-            if (addressy == null || addressy.IndexOf("<")< 0)
-                return addressy;
-            int left = addressy.IndexOf('<');
-            int right = addressy.IndexOf('>');
+            if (address == null || address.IndexOf("<")< 0)
+                return address;
+            int left = address.IndexOf('<');
+            int right = address.IndexOf('>');
             if (right > left)
-                return addressy.Substring(left + 1, right - left - 1);
-            return addressy;
+                return address.Substring(left + 1, right - left - 1);
+            return address;
         }
 
         internal static string ReduceBlankLines(string text)
