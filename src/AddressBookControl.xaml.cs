@@ -86,8 +86,6 @@ namespace SylaTra
 
         public void _save()
         {
-            addressGrid.ItemsSource.GetEnumerator().MoveNext();
-
             AddressBookTable tbl = new AddressBookTable();
             var list = addressGrid.ItemsSource.GetEnumerator();
             while (list.MoveNext())
@@ -132,8 +130,7 @@ namespace SylaTra
             public Contact() { }
             public Contact(Hashtable row)
             {
-                long ltemp = (long)row["rowid"];
-                id = (int)ltemp;
+                id = (int)(long)row["rowid"];
                 name = row["name"] as string;
                 email = row["email"] as string;
             }
@@ -155,11 +152,8 @@ namespace SylaTra
 
         public bool Insert(string name, string email, string key, DateTime when)
         {
-            string sql = "";
-            sql = "Insert Into AddressBook values (@p0, @p1, @p2, @p3)";
-            Int64 ot = Util.date2Unix(when);
-
-            return Execute(sql, new object[] { name, email, key, ot }) == 1;
+            string sql = "Insert Into AddressBook values (@p0, @p1, @p2, @p3)";
+            return Execute(sql, new object[] { name, email, key, Util.date2Unix(when) }) == 1;
         }
 
         internal object GetKey(string email)
@@ -184,8 +178,7 @@ namespace SylaTra
 
         public bool Update(int id, string name, string email, string key)
         {
-            string sql = "";
-            sql = "Update AddressBook Set name = @p0, email = @p1, key = @p2 Where rowid = " + id.ToString();
+            string sql = "Update AddressBook Set name = @p0, email = @p1, key = @p2 Where rowid = " + id.ToString();
             return Execute(sql, new object[] { name, email, key }) == 1;
         }
 

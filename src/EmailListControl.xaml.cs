@@ -53,8 +53,6 @@ public partial class EmailListControl : UserControl
         filtercontrol.HorizontalAlignment = HorizontalAlignment.Right;
         filtercontrol.HorizontalContentAlignment = HorizontalAlignment.Right;
 
-        ScrollViewer scrollviewer = (ScrollViewer)this.Content;
-
         List<Kitty> accounts = new SettingsTable().Kitties();
         if (accounts.Count > 0)
         {

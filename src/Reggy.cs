@@ -45,7 +45,7 @@ namespace SylaTra
             RegistryKey rk = get();
             object o = rk.GetValue(field, 0);
             if (o == null) { return defaul; }
-            return int.Parse(o.ToString()) == 1 ? true : false;
+            return int.Parse(o.ToString()) == 1;
         }
 
         internal static double GetDoubleValue(string field)
@@ -73,7 +73,7 @@ namespace SylaTra
         internal static void SetValue(string field, bool value)
         {
             RegistryKey rk = get();
-            rk.SetValue(field, value == true ? "1" : "0");
+            rk.SetValue(field, value ? "1" : "0");
         }
 
         internal static void SetValue(string field, double value)

@@ -3,12 +3,8 @@ using System.Windows.Controls;
 
 using System;
 using System.Data.SQLite;
-using System.Data.SQLite;
-using System.Diagnostics.Eventing.Reader;
 using System.Diagnostics.Eventing.Reader;
 using System.Net.Mail;
-using System.Net.Mail;
-using System.Security.AccessControl;
 using System.Security.AccessControl;
 using System.Security.Authentication;
 using System.Security.Policy;
@@ -181,14 +177,10 @@ namespace SylaTra
 
         internal void SetFontSize(double fontsize, bool larger)
         {
-            double newsz;
-            newsz = usernameTextbox.FontSize = usernameTextblock.FontSize = imapportTextblock.FontSize = smtpportTextblock.FontSize = smtpPortTextbox.FontSize =
-            smtpTextbox.FontSize = smtpTextblock.FontSize = passwordTextblock.FontSize = passwordTextbox.FontSize = passwordTextbox.FontSize =
-            passwordTextbox.FontSize = imapPortTextbox.FontSize = imapTextbox.FontSize = imapTextblock.FontSize = imapportTextblock.FontSize =
-            addressTextblock.FontSize = addressTextbox.FontSize = imapPortTextbox.FontSize = imapTextblock.FontSize = imapTextbox.FontSize =
-            passwordTextbox.FontSize = passwordTextblock.FontSize = smtpPortTextbox.FontSize = smtpTextblock.FontSize = passwordTextbox.FontSize =
-            usernameTextblock.FontSize = smtpTextbox.FontSize = smtpportTextblock.FontSize = DefaultSendEmail.FontSize =
-            addressTextblock.FontSize = addressTextbox.FontSize = AuthorizeButton.FontSize = AdvancedButton.FontSize = fontsize;
+            usernameTextbox.FontSize = usernameTextblock.FontSize = imapportTextblock.FontSize = smtpportTextblock.FontSize = smtpPortTextbox.FontSize =
+            smtpTextbox.FontSize = smtpTextblock.FontSize = passwordTextblock.FontSize = passwordTextbox.FontSize = imapPortTextbox.FontSize =
+            imapTextbox.FontSize = imapTextblock.FontSize = addressTextblock.FontSize = addressTextbox.FontSize = DefaultSendEmail.FontSize =
+            AuthorizeButton.FontSize = AdvancedButton.FontSize = fontsize;
 
         }
     }

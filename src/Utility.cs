@@ -216,7 +216,7 @@ namespace SylaTra
 
             if (thing.GetType() == typeof(double)) return (int)(double)thing;
 
-            if (thing.GetType() == typeof(byte)) return (int)(byte)thing;
+            if (thing.GetType() == typeof(byte)) return (byte)thing;
 
             if (thing.GetType() == typeof(long)) return (int)(long)thing;
 
@@ -289,7 +289,7 @@ namespace SylaTra
 
             if (thing.GetType() == typeof(float)) return (float)thing;
 
-            if (thing.GetType() == typeof(byte)) return (int)(byte)thing;
+            if (thing.GetType() == typeof(byte)) return (byte)thing;
 
             if (thing.GetType() == typeof(long)) return (long)thing;
 
@@ -308,7 +308,7 @@ namespace SylaTra
 
             if (thing.GetType() == typeof(float)) return (float)thing;
 
-            if (thing.GetType() == typeof(byte)) return (int)(byte)thing;
+            if (thing.GetType() == typeof(byte)) return (byte)thing;
 
             if (thing.GetType() == typeof(long)) return (long)thing;
 
@@ -321,7 +321,7 @@ namespace SylaTra
 
             try
             {
-                return (double)(double.Parse(thing.ToString()));
+                return double.Parse(thing.ToString());
             }
             catch (Exception ex)
             {
