@@ -36,7 +36,7 @@ namespace SylaTra
             {
             }
 
-            // カレントフォルダ
+            // the current folder
             if (stream_ == null)
             {
                 try

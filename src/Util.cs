@@ -107,7 +107,7 @@ namespace SylaTra
             if (sec < 0 || sec > 59)
                 sec = 0;
 
-            return new DateTime((int)year, (int)month, (int)day, (int)hour, (int)min, (int)sec);
+            return new DateTime(year, month, day, hour, min, sec);
         }
 
         static string GetTimestamp(DateTime dt)
@@ -235,9 +235,6 @@ namespace SylaTra
             if (thing.GetType() == typeof(bool))
                 return (bool)thing;
 
-            if (thing.GetType() == typeof(bool))
-                return (bool)thing;
-
             if (thing.GetType() == typeof(int))
                 return GetInt(thing) == 1;
 
@@ -266,10 +263,6 @@ namespace SylaTra
                 return (byte)thing;
             if (thing.GetType() == typeof(long))
                 return (long)thing;
-            if (thing.GetType() == typeof(int))
-                return (int)thing;
-            if (thing.GetType() == typeof(short))
-                return (short)thing;
             return GetDoubleFromString(thing);
         }
 
@@ -289,10 +282,6 @@ namespace SylaTra
                 return (byte)thing;
             if (thing.GetType() == typeof(long))
                 return (long)thing;
-            if (thing.GetType() == typeof(int))
-                return (int)thing;
-            if (thing.GetType() == typeof(short))
-                return (short)thing;
             return (float)GetDoubleFromString(thing);
         }
 
@@ -326,10 +315,6 @@ namespace SylaTra
                 return (byte)thing;
             if (thing.GetType() == typeof(long))
                 return (int)(long)thing;
-            if (thing.GetType() == typeof(int))
-                return (int)thing;
-            if (thing.GetType() == typeof(short))
-                return (short)thing;
             if (thing.GetType() == typeof(ushort))
                 return (ushort)thing;
             try
@@ -360,12 +345,6 @@ namespace SylaTra
                 return (long)(double)thing;
             if (thing.GetType() == typeof(byte))
                 return (byte)thing;
-            if (thing.GetType() == typeof(long))
-                return (long)thing;
-            if (thing.GetType() == typeof(int))
-                return (int)thing;
-            if (thing.GetType() == typeof(short))
-                return (short)thing;
             try
             {
                 return long.Parse(thing.ToString());
