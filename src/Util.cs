@@ -484,7 +484,6 @@ namespace SylaTra
         {
             try
             {
-                string filepath = System.Environment.SpecialFolder.Desktop.ToString() + "\\" + filename;
                 using (BinaryWriter writer = new BinaryWriter(new FileStream(filename, FileMode.Create)))
                 {
                     for (int i = 0; i < table.Count; i++)
@@ -636,15 +635,14 @@ namespace SylaTra
 
             myGZipStream.CopyTo(decompressed);
 
-            StringBuilder sb = new StringBuilder();
-            sb.Append(Encoding.UTF8.GetString(decompressed.ToArray()));
+            string text = Encoding.UTF8.GetString(decompressed.ToArray());
 
             myGZipStream.Close();
             gzipStream.Close();
 
             myGZipStream.Dispose();
             gzipStream.Dispose();
-            return sb.ToString();
+            return text;
         }
 
         static byte[] Decompress(byte[] data, out int len)
@@ -802,7 +800,6 @@ namespace SylaTra
 
         static string ReadFileAsString(string filename)
         {
-            FileStream fs = null;
             StreamReader r = null;
             try
             {
@@ -822,8 +819,6 @@ namespace SylaTra
             }
             finally
             {
-                if (fs != null)
-                    fs.Close();
                 if (r != null)
                     r.Close();
             }
